@@ -1,0 +1,421 @@
+using System;
+using System.Linq;
+using System.Web;
+using Microsoft.AspNet.SignalR;
+using fyp.Models;
+using System.Dynamic;
+
+namespace fyp
+{
+    public class PostHub : Hub
+    {
+        public void AddGroups(Group grp)
+        {
+            using (SSNEntities g = new SSNEntities())
+            {
+                try
+                {
+                    grp.Desc = "";
+                    grp.Status = "";
+                    g.Groups.Add(grp);
+                    g.SaveChanges();
+                    grp.Url = "/Home/Groups/?id=" + @grp.Id + "&&name=" + @grp.Name ?? "";
+                    Clients.Caller.addGroup(grp);
+                }
+                catch (Exception e)
+                {
+                    return;
+                }
+            }
+        }
+        private string imgFolder = "/Images/profileimages/";
+        private string defaultAvatar = "user.png";
+
+        //This function Will load the File Sturecture when the site loads
+        public void GetFiles()
+        {
+            using (SSNEntities entities = new SSNEntities())
+            {
+                try
+                {
+                    var CategorysWithFiles = entities.Resources.ToList().Where(Catogory => Catogory.UserId == 38).OrderBy(Catogory => Catogory.Name).Select(Catogory => new
+                    {
+                        Name = Catogory.Name,
+                        Files = Catogory.Files.ToList().OrderBy(Files => Files.FilePath).Select(Files => new { FilePath = Files.FilePath })
+                    }).ToArray();
+                    Clients.All.loadPosts(CategorysWithFiles);
+                }
+                catch (Exception e)
+                {
+                    return;
+                }
+            }
+        }
+
+
+        /// <summary>
+        /// Function for displaying posts of User
+        /// </summary>
+        public void GetPosts(int id)
+        {
+            using (SSNEntities db = new SSNEntities())
+            {
+                try
+                {
+                    var posts = db.Posts.ToList().Where(x => id == x.PostedBy).OrderByDescending(m => m.PostedDate).Select(post => new
+                    {
+                        message = post.Message,
+                        postedby = post.PostedBy,
+                        creator = post.Student.Name,
+                        imageprofile = "/Students/" + @post.PostedBy
+                                                 + "/Image/" + @post.Student.Image,
+                        posteddate = post.PostedDate,
+                        postid = post.PostId,
+                        comments = post.PostComments.ToList().OrderBy(comment => comment.CommentedDate).Select(comment => new
+                        {
+                            commentby = comment.CommentedBy,
+                            Commenter = comment.Student.Name,
+                            commentimage = "/Students/" + @comment.CommentedBy + "/Image/" + @comment.Student.Image,
+                            commentdate = comment.CommentedDate,
+                            commentid = comment.CommentId,
+                            commentmessage = comment.Message,
+                            postidcomment = comment.PostId
+                        })
+                    }).ToArray();
+                    Clients.All.loadPosts(posts);
+                }
+
+                catch (Exception e)
+                {
+                    return;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Function For displaying the home page posts
+        /// </summary>
+        public void GetPosts()
+        {
+            using (SSNEntities db = new SSNEntities())
+            {
+                try
+                {
+                    var posts = db.Posts.ToList().OrderByDescending(post => post.PostedDate).Select(post => new
+                    {
+                        message = post.Message,
+                        postedby = post.PostedBy,
+                        creator = post.Student.Name,
+                        imageprofile = "/Students/" + @post.PostedBy
+                                                 + "/Image/" + @post.Student.Image,
+                        posteddate = post.PostedDate,
+                        postid = post.PostId,
+                        comments = post.PostComments.ToList().OrderBy(comment => comment.CommentedDate).Select(comment => new
+                        {
+                            commentby = comment.CommentedBy,
+                            Commenter = comment.Student.Name,
+                            commentimage = "/Students/" + @comment.CommentedBy + "/Image/" + @comment.Student.Image,
+                            commentdate = comment.CommentedDate,
+                            commentid = comment.CommentId,
+                            commentmessage = comment.Message,
+                            postidcomment = comment.PostId
+                        })
+                    }).ToArray();
+                    Clients.All.loadPosts(posts);
+                }
+
+                catch (Exception e)
+                {
+                    return;
+                }
+            }
+        }
+        /// <summary>
+        /// Function for collecting poss on hub request
+        /// </summary>
+        public void GetGroupPosts(int id)
+        {
+            using (SSNEntities db = new SSNEntities())
+            {
+                try
+                {
+                    var posts = db.Posts.ToList().Where(post => post.Group_Id == id)
+                                                                                    .OrderByDescending(post => post.PostedDate).Select(post => new
+                                                                                    {
+                                                                                        message = post.Message,
+                                                                                        postedby = post.PostedBy,
+                                                                                        creator = post.Student.Name,
+                                                                                        imageprofile = "/Students/" + @post.PostedBy
+                                                                                                                 + "/Image/" + @post.Student.Image,
+                                                                                        posteddate = post.PostedDate,
+                                                                                        postid = post.PostId,
+                                                                                        comments = post.PostComments.ToList().OrderBy(comment => comment.CommentedDate).Select(comment => new
+                                                                                        {
+                                                                                            commentby = comment.CommentedBy,
+                                                                                            Commenter = comment.Student.Name,
+                                                                                            commentimage = "/Students/" + @comment.CommentedBy + "/Image/" + @comment.Student.Image,
+                                                                                            commentdate = comment.CommentedDate,
+                                                                                            commentid = comment.CommentId,
+                                                                                            commentmessage = comment.Message,
+                                                                                            postidcomment = comment.PostId
+                                                                                        })
+                                                                                    }).ToArray();
+                    Clients.All.loadPosts(posts);
+                }
+
+                catch (Exception e)
+                {
+                    return;
+                }
+            }
+        }
+
+        //Function for displaying all the members
+        public void GetGroupMembers(int id)
+        {
+            using (SSNEntities db = new SSNEntities())
+            {
+                try
+                {
+                    var Users = (from a in db.Students.ToList() join b in db.Group_Users.ToList()
+                                 on a.Id equals b.User_Id select new { members = a, grp = b })
+                                 .Where(a => a.grp.Group_Id == id)
+                                 .OrderBy(a=>a.members.Name).Select(a => new
+                                    {
+                                        members = a.members.Name,
+                                        imageprofile = "/Students/" + @a.members.Id + "/Image/" + @a.members.Image,
+                                        date = DateTime.Now,
+                            imagepath = "/Students/" + @a.members.Id + "/Image/",
+                        }).ToArray();
+                    Clients.All.loadGroupMembers(Users);
+
+                }
+                catch (Exception e)
+                {
+                    return;
+                }
+            }
+        }
+
+/// <summary>
+/// Function for displaying all posts
+/// </summary>
+        public void GroupPosts()
+        {
+            using (SSNEntities db = new SSNEntities())
+            {
+                try
+                {
+                    var posts = db.Posts.ToList().OrderByDescending(post => post.PostedDate).Select(post => new
+                    {
+                        message = post.Message,
+                        postedby = post.PostedBy,
+                        creator = post.Student.Name,
+                        imageprofile = "/Students/" + @post.PostedBy
+                                                 + "/Image/" + @post.Student.Image,
+                        posteddate = post.PostedDate,
+                        postid = post.PostId,
+                        comments = post.PostComments.ToList().OrderBy(comment => comment.CommentedDate).Select(comment => new
+                        {
+                            commentby = comment.CommentedBy,
+                            Commenter = comment.Student.Name,
+                            commentimage = "/Students/" + @comment.CommentedBy + "/Image/" + @comment.Student.Image,
+                            commentdate = comment.CommentedDate,
+                            commentid = comment.CommentId,
+                            commentmessage = comment.Message,
+                            postidcomment = comment.PostId
+                        })
+                    }).ToArray();
+                    Clients.All.loadPosts(posts);
+                }
+
+                catch (Exception e)
+                {
+                    return;
+                }
+            }
+        }
+        /// <summary>
+        /// Function for getting the groups
+        /// </summary>
+        public void GetGroups(int id)
+        {
+            using (SSNEntities entities = new SSNEntities())
+            {
+                try
+                {
+
+                    var Group = entities.Groups.ToList().Where(grp => grp.User_Id == id)
+                                                        .OrderByDescending(grp => grp.Name).Take(5).Select(grp => new
+                                                        {
+                                                            Name = grp.Name,
+                                                            Id = grp.Id,
+                                                            Desc = grp.Desc,
+                                                            status = grp.Privacy,
+                                                            User_Id = grp.User_Id,
+                                                            url = "/Home/Groups/?id=" + @grp.Id + "&&name=" + @grp.Name ?? ""
+                                                        }).ToArray();
+                    Clients.Caller.loadGroups(Group);
+                }
+                catch (Exception e)
+                {
+                    return;
+                }
+            }
+        }
+
+        /// <summary>
+        /// function for loading posts of partcular users 
+        /// </summary>
+        public void GetMyPosts(int value)
+        {
+            using (SSNEntities db = new SSNEntities())
+            {
+                try
+                {
+                    var posts = db.Posts.ToList().OrderByDescending(post => post.PostedDate).Where(post => post.PostedBy == value).Select(post => new
+                    {
+                        message = post.Message,
+                        postedby = post.PostedBy,
+                        creator = post.Student.Name,
+                        imageprofile = "/Students/" + @post.PostedBy
+                                                 + "/Image/" + @post.Student.Image,
+                        posteddate = post.PostedDate,
+                        postid = post.PostId,
+                        comments = post.PostComments.ToList().OrderBy(comment => comment.CommentedDate).Select(comment => new
+                        {
+                            commentby = comment.CommentedBy,
+                            Commenter = comment.Student.Name,
+                            commentimage = "/Students/" + @comment.CommentedBy + "/Image/" + @comment.Student.Image,
+                            commentdate = comment.CommentedDate,
+                            commentid = comment.CommentId,
+                            commentmessage = comment.Message,
+                            postidcomment = comment.PostId
+                        })
+                    }).ToArray();
+                    Clients.All.loadPosts(posts);
+                }
+
+                catch (Exception e)
+                {
+                    return;
+                }
+            }
+        }
+
+        //Function for adding Posts and notifying the other users
+        public void AddPost(Post post)
+        {
+            post.PostedDate = DateTime.UtcNow;
+            using (SSNEntities db = new SSNEntities())
+            {
+                db.Posts.Add(post);
+                db.SaveChanges();
+                var sender = db.Students.FirstOrDefault(x => x.Id == post.PostedBy);
+                var source = new
+                {
+                    message = post.Message,
+                    postedby = post.PostedBy,
+                    creator = sender.Name,
+                    imageprofile = "/Students/" + @post.PostedBy
+                                             + "/Image/" + @post.Student.Image,
+                    posteddate = post.PostedDate,
+                    postid = post.PostId
+                };
+                N_type from = new N_type();
+                from.name = "Post";
+                from.description = sender.Name + "Updated the status";
+                db.N_type.Add(from);
+                db.SaveChanges();
+                Notification not_status = new Notification();
+                not_status.sender_id = post.PostedBy;
+                not_status.created_date = DateTime.Now;
+                var id = db.N_type.ToArray().Last();
+                not_status.n_type = id.Id;
+                not_status.url = "hi";
+                db.Notifications.Add(not_status);
+                db.SaveChanges();
+                var notified = new {
+                    message=from.description
+                };
+                Clients.Caller.addPost(source);
+                Clients.Others.newPost(source);
+                Clients.Others.newNotification(notified);
+            }
+
+        }
+        /// <summary>
+        /// function for adding posts to the groups
+        /// </summary>
+        public void AddGroupPost(Post post, int id)
+        {
+            post.PostedDate = DateTime.UtcNow;
+            post.Group_Id = id;
+            using (SSNEntities db = new SSNEntities())
+            {
+                db.Posts.Add(post);
+                db.SaveChanges();
+                var sender = db.Students.FirstOrDefault(x => x.Id == post.PostedBy);
+                var source = new
+                {
+                    message = post.Message,
+                    postedby = post.PostedBy,
+                    creator = sender.Name,
+                    imageprofile = "/Students/" + @post.PostedBy
+                                             + "/Image/" + @post.Student.Image,
+                    posteddate = post.PostedDate,
+                    postid = post.PostId
+                };
+
+                Clients.Caller.addPost(source);
+                Clients.Others.newPost(source);
+            }
+        }
+
+        /// <summary>
+        /// function to add comments to the db
+        /// and call other users to display newly added comments
+        /// </summary>
+        public object AddComment(PostComment postcomment)
+        {
+            postcomment.CommentedDate = DateTime.UtcNow;
+            using (SSNEntities db = new SSNEntities())
+            {
+                db.PostComments.Add(postcomment);
+                db.SaveChanges();
+                var sender = db.Students.FirstOrDefault(x => x.Id == postcomment.CommentedBy);
+                var source = new
+                {
+                    commentby = postcomment.CommentedBy,
+                    Commenter = sender.Name,
+                    commentimage = "/Students/" + @postcomment.CommentedBy + "/Image/" + @postcomment.Student.Image,
+                    commentdate = postcomment.CommentedDate,
+                    commentid = postcomment.CommentId,
+                    commentmessage = postcomment.Message,
+                    postidcomment = postcomment.PostId
+                };
+                N_type from = new N_type();
+                from.name = "Comment";
+                from.description = sender.Name + "  commented on post you are following";
+                db.N_type.Add(from);
+                db.SaveChanges();
+                Notification not_status = new Notification();
+                not_status.sender_id = postcomment.CommentedBy;
+                not_status.created_date = DateTime.Now;
+                var id = db.N_type.ToArray().Last();
+                not_status.n_type = id.Id;
+                not_status.url = "bye";
+                db.Notifications.Add(not_status);
+                db.SaveChanges();
+                var  notified = new
+                {
+                    message = from.description
+                };
+
+                Clients.Others.newComment(source, postcomment.PostId);
+                Clients.Others.newNotification(notified);
+                return source;
+            }
+        }
+    }
+}
