@@ -274,6 +274,7 @@ namespace fyp.Controllers
 
                         Student s = new Student();
                         s.Login = username;
+                        s.Name = name;
 
                         s.Image = "Image.jpg";
                         s.Mobile = -1;
@@ -288,7 +289,7 @@ namespace fyp.Controllers
                         DB.SaveChanges();
                         stu = DB.Students.SingleOrDefault(S => S.Login == username);
 
-                        string path = @"C:\Users\Elbebex\Desktop\TermProject\boot\boot\boot\Students\" + stu.Id;
+                        string path = Server.MapPath("/Students/") + stu.Id;
 
                         Directory.CreateDirectory(path);
 
@@ -296,7 +297,7 @@ namespace fyp.Controllers
 
                         Directory.CreateDirectory(path);
 
-                        string sourcePath = @"C:\Users\Elbebex\Desktop\TermProject\boot\boot\boot\Images\Image.jpg";
+                        string sourcePath = Server.MapPath("/Images/Image.jpg");
 
                         string image = stu.Id.ToString() + ".jpg";
                         Session["ext"] = ".jpg";
