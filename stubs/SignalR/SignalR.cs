@@ -5,6 +5,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Dynamic;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
@@ -157,6 +158,7 @@ namespace Microsoft.AspNet.SignalR
             public void ProcessRequest(HttpContext context)
             {
                 var request = context.Request;
+                var form = HttpUtility.ParseQueryString(new StreamReader(request.InputStream).ReadToEnd());
                 var operation = (string)request.RequestContext.RouteData.Values["operation"];
                 JToken result;
                 if (operation == "negotiate")
@@ -167,14 +169,14 @@ namespace Microsoft.AspNet.SignalR
                     {
                         Url = request.ApplicationPath.TrimEnd('/') + "/signalr", ConnectionToken = id, ConnectionId = id,
                         KeepAliveTimeout = (double?)null, DisconnectTimeout = 30.0, ConnectionTimeout = (double)Connection.PollSeconds,
-                        TryWebSockets = false, ProtocolVersion = request["clientProtocol"], TransportConnectTimeout = 5.0, LongPollDelay = 0.0
+                        TryWebSockets = false, ProtocolVersion = request.QueryString["clientProtocol"], TransportConnectTimeout = 5.0, LongPollDelay = 0.0
                     });
                 }
                 else if (operation == "ping")
                     result = new JObject { ["Response"] = "pong" };
                 else
                 {
-                    var token = request["connectionToken"] ?? "";
+                    var token = request.QueryString["connectionToken"] ?? "";
                     if (!All.TryGetValue(token, out var connection))
                         throw new HttpException(404, "Unknown connection");
                     switch (operation)
@@ -188,10 +190,10 @@ namespace Microsoft.AspNet.SignalR
                             break;
                         case "poll":
                         case "reconnect":
-                            result = connection.Receive(int.TryParse(request["messageId"], out var from) ? from : 0, true);
+                            result = connection.Receive(int.TryParse(form["messageId"] ?? request.QueryString["messageId"], out var from) ? from : 0, true);
                             break;
                         case "send":
-                            result = Invoke(connection, JObject.Parse(request.Form["data"]));
+                            result = Invoke(connection, JObject.Parse(form["data"]));
                             break;
                         case "abort":
                             All.TryRemove(token, out connection);
