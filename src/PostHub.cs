@@ -32,13 +32,13 @@ namespace fyp
         private string defaultAvatar = "user.png";
 
         //This function Will load the File Sturecture when the site loads
-        public void GetFiles()
+        public void GetFiles(int id)
         {
             using (SSNEntities entities = new SSNEntities())
             {
                 try
                 {
-                    var CategorysWithFiles = entities.Resources.ToList().Where(Catogory => Catogory.UserId == 38).OrderBy(Catogory => Catogory.Name).Select(Catogory => new
+                    var CategorysWithFiles = entities.Resources.ToList().Where(Catogory => Catogory.UserId == id).OrderBy(Catogory => Catogory.Name).Select(Catogory => new
                     {
                         Name = Catogory.Name,
                         Files = Catogory.Files.ToList().OrderBy(Files => Files.FilePath).Select(Files => new { FilePath = Files.FilePath })

@@ -120,7 +120,7 @@ namespace fyp.Controllers
                       "application/json");
                 }
 
-                    Image = @"C:\Users\Elbebex\Desktop\TermProject\boot\boot\boot\Students\" + Session["id"] + @"\Image\";
+                    Image = Server.MapPath("/Students/") + Session["id"] + @"\Image\";
                 Image += Session["id"] + st;
 
 

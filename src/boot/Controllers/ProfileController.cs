@@ -70,7 +70,7 @@ namespace boot.Controllers
  
                 
                 }
-             path = "C:\\Users\\Elbebex\\Desktop\\TermProject\\boot\\boot\\boot\\Students\\" + Session["id"] + "\\Image\\" ;
+             path = Server.MapPath("/Students/") + Session["id"] + "\\Image\\" ;
              path = path+Session["id"] +extension1;
              file.SaveAs(path);
              
@@ -117,7 +117,7 @@ namespace boot.Controllers
                string path = "";
                if (type == "student" || type=="Student")
                {
-                     path = "C:\\Users\\Elbebex\\Desktop\\TermProject\\boot\\boot\\boot\\Students\\" + Session["id"].ToString(); 
+                     path = Server.MapPath("/Students/") + Session["id"].ToString(); 
                       string filesDir = path + "\\Files\\";
                       path= path+ "\\Files\\" + data;
                       file.SaveAs(EnsureUnder(filesDir, path + "\\" + file.FileName));
@@ -159,8 +159,8 @@ namespace boot.Controllers
         public JsonResult AddType()
         {
             string name = Request["name"];
-            EnsureUnder("C:\\Users\\Public\\Documents\\fyp\\fyp\\Students\\" + Session["id"].ToString() + "\\Files\\",
-                "C:\\Users\\Public\\Documents\\fyp\\fyp\\Students\\" + Session["id"].ToString() + "\\Files\\" + name);
+            EnsureUnder(Server.MapPath("/Students/") + Session["id"].ToString() + "\\Files\\",
+                Server.MapPath("/Students/") + Session["id"].ToString() + "\\Files\\" + name);
              Resource r = new Resource();
              r.Name = name;
                 r.UserId = Convert.ToInt32(Session["id"]);
@@ -169,12 +169,12 @@ namespace boot.Controllers
 
             if (Session["user"].ToString() == "Students")
             {
-                Directory.CreateDirectory("C:\\Users\\Public\\Documents\\fyp\\fyp\\Students\\" + Session["id"].ToString() + "\\Files\\" + name);
+                Directory.CreateDirectory(Server.MapPath("/Students/") + Session["id"].ToString() + "\\Files\\" + name);
 
             }
             else
             {
-                Directory.CreateDirectory("C:\\Users\\Public\\Documents\\fyp\\fyp\\Students\\" + Session["id"].ToString() + "\\Files\\" + name);
+                Directory.CreateDirectory(Server.MapPath("/Students/") + Session["id"].ToString() + "\\Files\\" + name);
             }
                 return Json(name, JsonRequestBehavior.AllowGet);
 
