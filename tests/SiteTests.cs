@@ -236,8 +236,9 @@ public class Files
     public async Task CategoriesHoldUploadedFilesForTheirOwnerOnly()
     {
         var (site, id) = await Site.Student("res");
-        var (_, other) = await Site.Student("res");
+        var (otherSite, other) = await Site.Student("res");
         var category = Site.Login("cat");
+        await otherSite.Get("/Profile/AddType?name=" + category); // the same name, another owner
         Assert.Equal($"\"{category}\"", await site.Get("/Profile/AddType?name=" + category));
         Assert.True(Directory.Exists($"{Site.Root}/Students/{id}/Files/{category}"));
         await site.Upload("/Profile/UploadData", "file", "notes.bin", Bytes, ("data", category));
@@ -250,7 +251,7 @@ public class Files
             var listed = live.Next("loadPosts", a => a[0].Any())[0].Single();
             Assert.Equal((category, "notes.bin"), ((string)listed["Name"], (string)listed["Files"].Single()["FilePath"]));
             await live.Hub.Invoke("GetFiles", other);
-            Assert.Empty(live.Next("loadPosts")[0]);
+            Assert.Empty(live.Next("loadPosts")[0].Single()["Files"]);
         }
     }
 

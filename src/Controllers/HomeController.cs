@@ -491,7 +491,7 @@ namespace fyp.Controllers
 
                         fyp.Models.File file = new fyp.Models.File();
                         file.FilePath = file2.FileName;
-                        var n = DB.Resources.Where(p => p.Name == temp).ToList()[0].CId;
+                        var n = DB.Resources.Where(p => p.Name == temp).ToList().First(p => p.UserId == Convert.ToInt64(Session["id"])).CId;
                         file.CId = n;
                         DB.Files.Add(file);
                         DB.SaveChanges();

@@ -123,7 +123,7 @@ namespace boot.Controllers
                       file.SaveAs(EnsureUnder(filesDir, path + "\\" + file.FileName));
                       fyp.Models.File f = new fyp.Models.File();
                       f.FilePath = file.FileName;
-                      long id=  (db.Resources.Where(p => p.Name == data).ToList())[0].CId;
+                      long id=  db.Resources.Where(p => p.Name == data).ToList().First(p => p.UserId == Convert.ToInt64(Session["id"])).CId;
                       f.CId = id;
                       db.Files.Add(f);
                       db.SaveChanges();
