@@ -54,8 +54,8 @@ function post(groupId) {
     (groupId ? hub.invoke("AddGroupPost", p, groupId) : hub.invoke("AddPost", p)).done(function () { $("#message").val(""); });
 }
 
-// Sends a form's fields and files with XHR and hands the JSON answer to `done`.
-function upload(form, url, done) {
-    $.ajax({ url: url, type: "POST", data: new FormData(form), processData: false, contentType: false, dataType: "json" }).done(done);
+// Sends form data (fields and files) with XHR and hands the JSON answer to `done`.
+function upload(data, url, done) {
+    $.ajax({ url: url, type: "POST", data: data, processData: false, contentType: false, dataType: "json" }).done(done);
     return false;
 }
