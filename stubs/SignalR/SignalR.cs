@@ -164,7 +164,7 @@ namespace Microsoft.AspNet.SignalR
                 if (operation == "negotiate")
                 {
                     var id = Guid.NewGuid().ToString();
-                    All[id] = new Connection();
+                    Connection.All[id] = new Connection();
                     result = JObject.FromObject(new
                     {
                         Url = request.ApplicationPath.TrimEnd('/') + "/signalr", ConnectionToken = id, ConnectionId = id,
@@ -177,7 +177,7 @@ namespace Microsoft.AspNet.SignalR
                 else
                 {
                     var token = request.QueryString["connectionToken"] ?? "";
-                    if (!All.TryGetValue(token, out var connection))
+                    if (!Connection.All.TryGetValue(token, out var connection))
                         throw new HttpException(404, "Unknown connection");
                     switch (operation)
                     {
@@ -196,7 +196,7 @@ namespace Microsoft.AspNet.SignalR
                             result = Invoke(connection, JObject.Parse(form["data"]));
                             break;
                         case "abort":
-                            All.TryRemove(token, out connection);
+                            Connection.All.TryRemove(token, out connection);
                             connection.Close();
                             return;
                         default:
@@ -206,8 +206,6 @@ namespace Microsoft.AspNet.SignalR
                 context.Response.ContentType = "application/json; charset=UTF-8";
                 context.Response.Write(result.ToString(Formatting.None));
             }
-
-            static ConcurrentDictionary<string, Connection> All => Connection.All;
 
             // Runs {"H","M","A","I"} on a new hub: the method of that name and argument count, arguments converted
             // to its parameter types; answers {"I","R"}, or {"I","E"} when it throws.
