@@ -17,6 +17,7 @@ namespace fyp
                 {
                     grp.Desc = "";
                     grp.Status = "";
+                    grp.User_Id = long.Parse(Context.User.Identity.Name);
                     g.Groups.Add(grp);
                     g.SaveChanges();
                     grp.Url = "/Home/Groups/?id=" + @grp.Id + "&&name=" + @grp.Name ?? "";
@@ -24,7 +25,7 @@ namespace fyp
                 }
                 catch (Exception e)
                 {
-                    return;
+                    throw;
                 }
             }
         }
@@ -43,11 +44,11 @@ namespace fyp
                         Name = Catogory.Name,
                         Files = Catogory.Files.ToList().OrderBy(Files => Files.FilePath).Select(Files => new { FilePath = Files.FilePath })
                     }).ToArray();
-                    Clients.All.loadPosts(CategorysWithFiles);
+                    Clients.Caller.loadPosts(CategorysWithFiles);
                 }
                 catch (Exception e)
                 {
-                    return;
+                    throw;
                 }
             }
         }
@@ -82,12 +83,12 @@ namespace fyp
                             postidcomment = comment.PostId
                         })
                     }).ToArray();
-                    Clients.All.loadPosts(posts);
+                    Clients.Caller.loadPosts(posts);
                 }
 
                 catch (Exception e)
                 {
-                    return;
+                    throw;
                 }
             }
         }
@@ -121,12 +122,12 @@ namespace fyp
                             postidcomment = comment.PostId
                         })
                     }).ToArray();
-                    Clients.All.loadPosts(posts);
+                    Clients.Caller.loadPosts(posts);
                 }
 
                 catch (Exception e)
                 {
-                    return;
+                    throw;
                 }
             }
         }
@@ -160,12 +161,12 @@ namespace fyp
                                                                                             postidcomment = comment.PostId
                                                                                         })
                                                                                     }).ToArray();
-                    Clients.All.loadPosts(posts);
+                    Clients.Caller.loadPosts(posts);
                 }
 
                 catch (Exception e)
                 {
-                    return;
+                    throw;
                 }
             }
         }
@@ -187,12 +188,12 @@ namespace fyp
                                         date = DateTime.Now,
                             imagepath = "/Students/" + @a.members.Id + "/Image/",
                         }).ToArray();
-                    Clients.All.loadGroupMembers(Users);
+                    Clients.Caller.loadGroupMembers(Users);
 
                 }
                 catch (Exception e)
                 {
-                    return;
+                    throw;
                 }
             }
         }
@@ -226,12 +227,12 @@ namespace fyp
                             postidcomment = comment.PostId
                         })
                     }).ToArray();
-                    Clients.All.loadPosts(posts);
+                    Clients.Caller.loadPosts(posts);
                 }
 
                 catch (Exception e)
                 {
-                    return;
+                    throw;
                 }
             }
         }
@@ -259,7 +260,7 @@ namespace fyp
                 }
                 catch (Exception e)
                 {
-                    return;
+                    throw;
                 }
             }
         }
@@ -293,12 +294,12 @@ namespace fyp
                             postidcomment = comment.PostId
                         })
                     }).ToArray();
-                    Clients.All.loadPosts(posts);
+                    Clients.Caller.loadPosts(posts);
                 }
 
                 catch (Exception e)
                 {
-                    return;
+                    throw;
                 }
             }
         }
@@ -307,6 +308,7 @@ namespace fyp
         public void AddPost(Post post)
         {
             post.PostedDate = DateTime.UtcNow;
+            post.PostedBy = long.Parse(Context.User.Identity.Name);
             using (SSNEntities db = new SSNEntities())
             {
                 db.Posts.Add(post);
@@ -330,7 +332,7 @@ namespace fyp
                 Notification not_status = new Notification();
                 not_status.sender_id = post.PostedBy;
                 not_status.created_date = DateTime.Now;
-                var id = db.N_type.ToArray().Last();
+                var id = from;
                 not_status.n_type = id.Id;
                 not_status.url = "hi";
                 db.Notifications.Add(not_status);
@@ -350,6 +352,7 @@ namespace fyp
         public void AddGroupPost(Post post, int id)
         {
             post.PostedDate = DateTime.UtcNow;
+            post.PostedBy = long.Parse(Context.User.Identity.Name);
             post.Group_Id = id;
             using (SSNEntities db = new SSNEntities())
             {
@@ -379,6 +382,7 @@ namespace fyp
         public object AddComment(PostComment postcomment)
         {
             postcomment.CommentedDate = DateTime.UtcNow;
+            postcomment.CommentedBy = long.Parse(Context.User.Identity.Name);
             using (SSNEntities db = new SSNEntities())
             {
                 db.PostComments.Add(postcomment);
@@ -402,7 +406,7 @@ namespace fyp
                 Notification not_status = new Notification();
                 not_status.sender_id = postcomment.CommentedBy;
                 not_status.created_date = DateTime.Now;
-                var id = db.N_type.ToArray().Last();
+                var id = from;
                 not_status.n_type = id.Id;
                 not_status.url = "bye";
                 db.Notifications.Add(not_status);

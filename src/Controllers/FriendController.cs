@@ -8,6 +8,7 @@ namespace fyp.Controllers
     {
         SSNEntities db = new SSNEntities();
 
+        [HttpPost, ValidateAntiForgeryToken]
         public JsonResult Add_Friend(int User)
         {
             try
@@ -25,6 +26,13 @@ namespace fyp.Controllers
                 
                 return Json(false, JsonRequestBehavior.AllowGet);
             }
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+                db.Dispose();
+            base.Dispose(disposing);
         }
     }
 }

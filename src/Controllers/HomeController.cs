@@ -6,6 +6,7 @@ using System.Linq;
 using System.Web;
 using System.Web.Mvc;
 using System.Web.Routing;
+using System.Web.Security;
 namespace fyp.Controllers
 {
     public static class Myclass
@@ -35,7 +36,7 @@ namespace fyp.Controllers
             }
             catch(Exception ex)
             {
-                
+                Response.StatusCode = 500;
             }
             return Json(null, JsonRequestBehavior.AllowGet);
 
@@ -137,6 +138,7 @@ namespace fyp.Controllers
             }
             catch (Exception ex)
             {
+                Response.StatusCode = 500;
                 var name = "zentanor";
                 return Content("{\"name\":\"" +
                         name + "\",\"type\":\"" + name +
@@ -188,7 +190,10 @@ namespace fyp.Controllers
                     }
                 }
                 else
+                {
                     k = 0;
+                    friend_one = 0;
+                }
                 
                 images[j] = i.Login + "," + i.Image + "," + i.Id + ","+ k +"," + friend_one;
                 j++;
@@ -211,7 +216,7 @@ namespace fyp.Controllers
                 obj.student = DB.Students.Find(id);
 
 
-                return RedirectToAction("Index1", obj.student);
+                return RedirectToAction("Index1");
             }
 
 
@@ -278,7 +283,7 @@ namespace fyp.Controllers
 
                         s.Image = "Image.jpg";
                         s.Mobile = -1;
-                        s.Pass = password;
+                        s.Pass = HomeRepository.HashPassword(password);
 
                         s.Image = "";
 
@@ -323,6 +328,7 @@ namespace fyp.Controllers
             }
             catch (Exception ea)
             {
+                Response.StatusCode = 500;
                 return Json(false, JsonRequestBehavior.AllowGet);
 
             }
@@ -353,7 +359,8 @@ namespace fyp.Controllers
                 Session["photo"] = s.Image;
                    
                 
-                return RedirectToAction("Index1", s);
+                FormsAuthentication.SetAuthCookie(s.Id.ToString(), false);
+                return RedirectToAction("Index1");
             }
 
 
@@ -380,7 +387,7 @@ namespace fyp.Controllers
                 if (Btn == "Student")
                 {
 
-                    stu = DB.Students.SingleOrDefault(S => S.Login == username && S.Pass == password);
+                    stu = DB.Students.Where(S => S.Login == username).ToList().SingleOrDefault(S => HomeRepository.VerifyPassword(password, S.Pass));
                     if (stu != null)
                     {
 
@@ -389,7 +396,7 @@ namespace fyp.Controllers
                         Session["id"] = stu.Id;
                         Session["user"] = "student";
                         Session["name"] = stu.Login;
-                       
+                        FormsAuthentication.SetAuthCookie(stu.Id.ToString(), false);
                     }
                    
 
@@ -543,6 +550,13 @@ namespace fyp.Controllers
         {
             string root = Path.GetFullPath(folder).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
             return Path.GetFullPath(path).StartsWith(root, StringComparison.OrdinalIgnoreCase);
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+                DB.Dispose();
+            base.Dispose(disposing);
         }
 
     }

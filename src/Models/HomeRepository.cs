@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Web;
 using System.Data.Entity;
+using System.Security.Cryptography;
 
 namespace fyp.Models
 {
@@ -22,7 +23,7 @@ namespace fyp.Models
             Student myobj = null;
             try
             {
-               myobj = DB.Students.SingleOrDefault(S => S.Login == obj.Login && S.Pass == obj.Pass);
+               myobj = DB.Students.Where(S => S.Login == obj.Login).ToList().SingleOrDefault(S => VerifyPassword(obj.Pass, S.Pass));
             }
             catch (Exception)
             {
@@ -38,6 +39,20 @@ namespace fyp.Models
          
                return myobj;
             }
+        }
+
+        // Passwords are stored as base64 of a random 16-byte salt followed by its PBKDF2-SHA256 hash.
+        public static string HashPassword(string password)
+        {
+            using (var kdf = new Rfc2898DeriveBytes(password, 16, 10000, HashAlgorithmName.SHA256))
+                return Convert.ToBase64String(kdf.Salt.Concat(kdf.GetBytes(32)).ToArray());
+        }
+
+        public static bool VerifyPassword(string password, string stored)
+        {
+            byte[] bytes = Convert.FromBase64String(stored);
+            using (var kdf = new Rfc2898DeriveBytes(password, bytes.Take(16).ToArray(), 10000, HashAlgorithmName.SHA256))
+                return kdf.GetBytes(32).SequenceEqual(bytes.Skip(16));
         }
     }
 }

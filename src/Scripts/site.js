@@ -34,7 +34,6 @@ function groupHtml(g) {
 // A page with posts: the hub's post callbacks, then `started` once connected.
 function feed(started) {
     hub.on("loadPosts", function (posts) {
-        if (posts.length && posts[0].postid === undefined) return; // another page's resource list
         $("#posts").empty().append($.map(posts, postHtml));
     });
     hub.on("addPost", function (p) { $("#posts").prepend(postHtml(p)); });
@@ -56,6 +55,7 @@ function post(groupId) {
 
 // Sends form data (fields and files) with XHR and hands the JSON answer to `done`.
 function upload(data, url, done) {
-    $.ajax({ url: url, type: "POST", data: data, processData: false, contentType: false, dataType: "json" }).done(done);
+    $.ajax({ url: url, type: "POST", data: data, processData: false, contentType: false, dataType: "json" })
+        .done(done).fail(function () { alert("The upload failed."); });
     return false;
 }

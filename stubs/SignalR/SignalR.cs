@@ -8,6 +8,7 @@ using System.Dynamic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Security.Principal;
 using System.Threading;
 using System.Web;
 using System.Web.Compilation;
@@ -61,6 +62,13 @@ namespace Microsoft.AspNet.SignalR
     public abstract class Hub
     {
         public HubConnectionContext Clients { get; internal set; }
+        public HubCallerContext Context { get; internal set; }
+    }
+
+    // The signed-in user of the request that calls the hub.
+    public class HubCallerContext
+    {
+        public IPrincipal User { get; internal set; }
     }
 
     public class HubConnectionContext
@@ -193,7 +201,7 @@ namespace Microsoft.AspNet.SignalR
                             result = connection.Receive(int.TryParse(form["messageId"] ?? request.QueryString["messageId"], out var from) ? from : 0, true);
                             break;
                         case "send":
-                            result = Invoke(connection, JObject.Parse(form["data"]));
+                            result = Invoke(connection, JObject.Parse(form["data"]), context.User);
                             break;
                         case "abort":
                             Connection.All.TryRemove(token, out connection);
@@ -209,7 +217,7 @@ namespace Microsoft.AspNet.SignalR
 
             // Runs {"H","M","A","I"} on a new hub: the method of that name and argument count, arguments converted
             // to its parameter types; answers {"I","R"}, or {"I","E"} when it throws.
-            static JObject Invoke(Connection connection, JObject call)
+            static JObject Invoke(Connection connection, JObject call, IPrincipal user)
             {
                 var reply = new JObject { ["I"] = call["I"] };
                 try
@@ -220,6 +228,7 @@ namespace Microsoft.AspNet.SignalR
                         .Single(m => m.Name.Equals((string)call["M"], StringComparison.OrdinalIgnoreCase) && m.GetParameters().Length == args.Count);
                     var hub = (Hub)Activator.CreateInstance(type);
                     hub.Clients = new HubConnectionContext(type.Name, connection);
+                    hub.Context = new HubCallerContext { User = user };
                     var result = method.Invoke(hub, method.GetParameters().Select((p, i) => args[i].ToObject(p.ParameterType, Connection.Json)).ToArray());
                     if (method.ReturnType != typeof(void))
                         reply["R"] = result == null ? JValue.CreateNull() : JToken.FromObject(result, Connection.Json);

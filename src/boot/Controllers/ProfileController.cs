@@ -86,6 +86,7 @@ namespace boot.Controllers
 
             catch (Exception)
             {
+                Response.StatusCode = 500;
                 var user = "zentanor";
 
                 return Content("{\"name\":\"" + user + "\",\"type\":\"" + user + "\",\"size\":\"" + string.Format("{0} bytes", user) + "\"}", "application/json");
@@ -150,6 +151,7 @@ namespace boot.Controllers
 
             catch (Exception)
             {
+                Response.StatusCode = 500;
                 var user = "zentanor";
                 return Content("{\"name\":\"" + user + "\",\"type\":\"" + user + "\",\"size\":\"" + string.Format("{0} bytes", user) + "\"}", "application/json");
             }
@@ -200,6 +202,13 @@ namespace boot.Controllers
             if (!full.StartsWith(root, StringComparison.OrdinalIgnoreCase))
                 throw new HttpException(400, "Invalid path");
             return full;
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+                db.Dispose();
+            base.Dispose(disposing);
         }
        
     }
