@@ -387,7 +387,7 @@ namespace fyp.Controllers
                 if (Btn == "Student")
                 {
 
-                    stu = DB.Students.Where(S => S.Login == username).ToList().SingleOrDefault(S => HomeRepository.VerifyPassword(password, S.Pass));
+                    stu = rep.Check_Login(new Student { Login = username, Pass = password });
                     if (stu != null)
                     {
 
