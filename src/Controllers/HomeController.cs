@@ -425,6 +425,7 @@ namespace fyp.Controllers
             }
             catch (Exception ea)
             {
+                Response.StatusCode = 500;
                 return Json(false, JsonRequestBehavior.AllowGet);
 
 

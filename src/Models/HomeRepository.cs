@@ -27,7 +27,7 @@ namespace fyp.Models
             }
             catch (Exception)
             {
-                return null;
+                throw;
             }
             if (myobj == null)
             {
