@@ -17,9 +17,9 @@ namespace fyp.Controllers
     {
         IHomeRepository rep;
         SSNEntities DB = new SSNEntities();
-        public HomeController(IHomeRepository obj)
+        public HomeController(IHomeRepository repository)
         {
-            rep = obj;
+            rep = repository;
         }
         public JsonResult Create_Group(string Name,string Privacy)
         {
@@ -74,7 +74,6 @@ namespace fyp.Controllers
             var r = new List<Files>();
 
             string Image;
-            string st;
             HttpPostedFileBase file = Request.Files[0];
             if (file.ContentLength == 0)
             {
@@ -86,7 +85,6 @@ namespace fyp.Controllers
             }
 
             string ext = Path.GetExtension(file.FileName);
-            st = ext;
             Session["ext"] = ext;
             if (ext.ToLower() != ".jpg" && ext.ToLower() != ".png" && ext.ToLower() != ".jpeg")
             {
@@ -97,9 +95,9 @@ namespace fyp.Controllers
 
             try
             {
-                string tt = Session["user"].ToString();
+                string userType = Session["user"].ToString();
                 Image = "";
-                if (tt == "Teacher")
+                if (userType == "Teacher")
                 {
                       Image = @"C:\Users\Elbebex\Desktop\New folder\boot\boot\App_Data\Students\" + Session["id"].ToString();
 
@@ -122,7 +120,7 @@ namespace fyp.Controllers
                 }
 
                     Image = Server.MapPath("/Students/") + Session["id"] + @"\Image\";
-                Image += Session["id"] + st;
+                Image += Session["id"] + ext;
 
 
 
@@ -163,55 +161,55 @@ namespace fyp.Controllers
 
         public JsonResult Search_Users(string name)
         {
-            var l = DB.Students.Where(u => u.Login.StartsWith(name)).ToList();
+            var students = DB.Students.Where(u => u.Login.StartsWith(name)).ToList();
 
-            string[] images = new string[l.Count()];
+            string[] users = new string[students.Count];
             int j = 0;
 
-            int k = 0;
+            int status = 0;
             long friend_one = 0;
 
-            long temp = long.Parse(Session["id"].ToString());
+            long userId = long.Parse(Session["id"].ToString());
              
-                foreach(var i in l)
+                foreach(var student in students)
             {
-               var idd =  from id in DB.Friends
-                          where (id.friend_one == temp || id.friend_two == temp)
-                               && (id.friend_one == i.Id || id.friend_two == i.Id)
-                          select new { id.status, id.friend_one };
+               var friendships =  from friend in DB.Friends
+                          where (friend.friend_one == userId || friend.friend_two == userId)
+                               && (friend.friend_one == student.Id || friend.friend_two == student.Id)
+                          select new { friend.status, friend.friend_one };
 
                    
-                if (idd.Any())
+                if (friendships.Any())
                 {
-                    foreach (var x in idd)
+                    foreach (var friendship in friendships)
                     {
-                        friend_one = x.friend_one;
-                        k = x.status;
+                        friend_one = friendship.friend_one;
+                        status = friendship.status;
                     }
                 }
                 else
                 {
-                    k = 0;
+                    status = 0;
                     friend_one = 0;
                 }
                 
-                images[j] = i.Login + "," + i.Image + "," + i.Id + ","+ k +"," + friend_one;
+                users[j] = student.Login + "," + student.Image + "," + student.Id + ","+ status +"," + friend_one;
                 j++;
             }
 
 
 
 
-            return Json(images, JsonRequestBehavior.AllowGet);
+            return Json(users, JsonRequestBehavior.AllowGet);
 
         }
         public ActionResult Index()
         {
             Session["changed"] = "0";
-            string fsdf = Session["user"].ToString();
+            string userType = Session["user"].ToString();
             int id = Convert.ToInt32(Session["id"]);
             Users obj = new Users();
-            if (fsdf == "student")
+            if (userType == "student")
             {
                 obj.student = DB.Students.Find(id);
 
@@ -228,8 +226,6 @@ namespace fyp.Controllers
         }
         public ActionResult Index1(Student obj)
         {
-            int id = Convert.ToInt32(Session["id"]);
-
             return View(obj);
         }
         public ActionResult Register()
@@ -470,7 +466,7 @@ namespace fyp.Controllers
         [HttpPost]
         public JsonResult Upload(string baseData)
         {
-            var temp = Request["opt"];
+            var category = Request["opt"];
             String FilePath = null;
             if (HttpContext.Request.Files.AllKeys.Any())
             {
@@ -484,23 +480,22 @@ namespace fyp.Controllers
                     
                     if (file2 != null)
                     {
-                        var PathOfFile = new string[] { Server.MapPath("/Students/") };
-                        PathOfFile[0] += Session["id"].ToString();
-                        PathOfFile[0] = PathOfFile[0] + "\\Files\\"+ temp + "\\" ?? "";
-                        PathOfFile[0] += file2.FileName;
+                        var PathOfFile = Server.MapPath("/Students/");
+                        PathOfFile += Session["id"].ToString();
+                        PathOfFile = PathOfFile + "\\Files\\"+ category + "\\";
+                        PathOfFile += file2.FileName;
 
                         string filesRoot = Server.MapPath("/Students/") + Session["id"].ToString() + "\\Files\\";
-                        if (!IsUnderFolder(filesRoot, PathOfFile[0]))
+                        if (!IsUnderFolder(filesRoot, PathOfFile))
                         {
                             throw new HttpException(400, "Bad Request");
                         }
 
-                            file2.SaveAs(PathOfFile[0]);
+                            file2.SaveAs(PathOfFile);
 
                         fyp.Models.File file = new fyp.Models.File();
                         file.FilePath = file2.FileName;
-                        var n = DB.Resources.Where(p => p.Name == temp).ToList().First(p => p.UserId == Convert.ToInt64(Session["id"])).CId;
-                        file.CId = n;
+                        file.CId = DB.Resources.Where(p => p.Name == category).ToList().First(p => p.UserId == Convert.ToInt64(Session["id"])).CId;
                         DB.Files.Add(file);
                         DB.SaveChanges();
 
@@ -531,20 +526,20 @@ namespace fyp.Controllers
         public FileResult DownloadFile(string fileName)
         {
 
-           var temp = Request["val"];
-            var path2 = new string[] { Server.MapPath("/Students/") };
-            path2[0] += Session["id"].ToString();
-            path2[0] = path2[0] + "\\Files\\"+ temp+"\\" ?? "";
-            path2[0] += fileName;
+           var category = Request["val"];
+            var path2 = Server.MapPath("/Students/");
+            path2 += Session["id"].ToString();
+            path2 = path2 + "\\Files\\"+ category+"\\";
+            path2 += fileName;
 
             string filesRoot = Server.MapPath("/Students/") + Session["id"].ToString() + "\\Files\\";
-            if (!IsUnderFolder(filesRoot, path2[0]))
+            if (!IsUnderFolder(filesRoot, path2))
             {
                 throw new HttpException(400, "Bad Request");
             }
 
             //Return the File for Download
-            return File(path2[0], System.Web.MimeMapping.GetMimeMapping(path2[0]), fileName);
+            return File(path2, System.Web.MimeMapping.GetMimeMapping(path2), fileName);
         }
 
         private static bool IsUnderFolder(string folder, string path)

@@ -35,7 +35,6 @@ namespace boot.Controllers
                 return Content("{\"name\":\"" + none + "\"}", "application/json");
             }
             string extension = Path.GetExtension(file.FileName);
-            string extension1 = extension;
             Session["ext"] = extension;
             if ((extension.ToLower() != ".jpg") && (extension.ToLower() != ".png") && (extension.ToLower() != ".jpeg"))
             {
@@ -46,10 +45,10 @@ namespace boot.Controllers
             string path;
             try
             {
-                var t = Session["user"].ToString();
+                var userType = Session["user"].ToString();
 
                 path = "";
-                if (t == "Teacher")
+                if (userType == "Teacher")
                 {
                     
                     path = "C:\\Users\\Elbebex\\Desktop\\New folder\\boot\\boot\\App_Data\\Students\\" + Session["id"].ToString();
@@ -71,13 +70,13 @@ namespace boot.Controllers
                 
                 }
              path = Server.MapPath("/Students/") + Session["id"] + "\\Image\\" ;
-             path = path+Session["id"] +extension1;
+             path = path+Session["id"] +extension;
              file.SaveAs(path);
              
              
             
          var user1 = "sss";
-                    return Content("{\"name\":\"" + (Session["id"]) + "\",\"type\":\"" + (extension1.ToLower()) + "\",\"size\":\"" + string.Format("{0} bytes", user1) + "\"}", "application/json");
+                    return Content("{\"name\":\"" + (Session["id"]) + "\",\"type\":\"" + extension.ToLower() + "\",\"size\":\"" + string.Format("{0} bytes", user1) + "\"}", "application/json");
                
                 
             }
