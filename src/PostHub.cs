@@ -11,16 +11,16 @@ namespace fyp
     {
         public void AddGroups(Group grp)
         {
-            using (SSNEntities g = new SSNEntities())
+            using (SSNEntities db = new SSNEntities())
             {
                 try
                 {
                     grp.Desc = "";
                     grp.Status = "";
                     grp.User_Id = long.Parse(Context.User.Identity.Name);
-                    g.Groups.Add(grp);
-                    g.SaveChanges();
-                    grp.Url = "/Home/Groups/?id=" + @grp.Id + "&&name=" + @grp.Name ?? "";
+                    db.Groups.Add(grp);
+                    db.SaveChanges();
+                    grp.Url = "/Home/Groups/?id=" + grp.Id + "&&name=" + grp.Name;
                     Clients.Caller.addGroup(grp);
                 }
                 catch (Exception e)
@@ -39,12 +39,12 @@ namespace fyp
             {
                 try
                 {
-                    var CategorysWithFiles = entities.Resources.ToList().Where(Catogory => Catogory.UserId == id).OrderBy(Catogory => Catogory.Name).Select(Catogory => new
+                    var categoriesWithFiles = entities.Resources.ToList().Where(category => category.UserId == id).OrderBy(category => category.Name).Select(category => new
                     {
-                        Name = Catogory.Name,
-                        Files = Catogory.Files.ToList().OrderBy(Files => Files.FilePath).Select(Files => new { FilePath = Files.FilePath })
+                        Name = category.Name,
+                        Files = category.Files.ToList().OrderBy(file => file.FilePath).Select(file => new { FilePath = file.FilePath })
                     }).ToArray();
-                    Clients.Caller.loadPosts(CategorysWithFiles);
+                    Clients.Caller.loadPosts(categoriesWithFiles);
                 }
                 catch (Exception e)
                 {
@@ -68,15 +68,15 @@ namespace fyp
                         message = post.Message,
                         postedby = post.PostedBy,
                         creator = post.Student.Name,
-                        imageprofile = "/Students/" + @post.PostedBy
-                                                 + "/Image/" + @post.Student.Image,
+                        imageprofile = "/Students/" + post.PostedBy
+                                                 + "/Image/" + post.Student.Image,
                         posteddate = post.PostedDate,
                         postid = post.PostId,
                         comments = post.PostComments.ToList().OrderBy(comment => comment.CommentedDate).Select(comment => new
                         {
                             commentby = comment.CommentedBy,
                             Commenter = comment.Student.Name,
-                            commentimage = "/Students/" + @comment.CommentedBy + "/Image/" + @comment.Student.Image,
+                            commentimage = "/Students/" + comment.CommentedBy + "/Image/" + comment.Student.Image,
                             commentdate = comment.CommentedDate,
                             commentid = comment.CommentId,
                             commentmessage = comment.Message,
@@ -107,15 +107,15 @@ namespace fyp
                         message = post.Message,
                         postedby = post.PostedBy,
                         creator = post.Student.Name,
-                        imageprofile = "/Students/" + @post.PostedBy
-                                                 + "/Image/" + @post.Student.Image,
+                        imageprofile = "/Students/" + post.PostedBy
+                                                 + "/Image/" + post.Student.Image,
                         posteddate = post.PostedDate,
                         postid = post.PostId,
                         comments = post.PostComments.ToList().OrderBy(comment => comment.CommentedDate).Select(comment => new
                         {
                             commentby = comment.CommentedBy,
                             Commenter = comment.Student.Name,
-                            commentimage = "/Students/" + @comment.CommentedBy + "/Image/" + @comment.Student.Image,
+                            commentimage = "/Students/" + comment.CommentedBy + "/Image/" + comment.Student.Image,
                             commentdate = comment.CommentedDate,
                             commentid = comment.CommentId,
                             commentmessage = comment.Message,
@@ -146,15 +146,15 @@ namespace fyp
                                                                                         message = post.Message,
                                                                                         postedby = post.PostedBy,
                                                                                         creator = post.Student.Name,
-                                                                                        imageprofile = "/Students/" + @post.PostedBy
-                                                                                                                 + "/Image/" + @post.Student.Image,
+                                                                                        imageprofile = "/Students/" + post.PostedBy
+                                                                                                                 + "/Image/" + post.Student.Image,
                                                                                         posteddate = post.PostedDate,
                                                                                         postid = post.PostId,
                                                                                         comments = post.PostComments.ToList().OrderBy(comment => comment.CommentedDate).Select(comment => new
                                                                                         {
                                                                                             commentby = comment.CommentedBy,
                                                                                             Commenter = comment.Student.Name,
-                                                                                            commentimage = "/Students/" + @comment.CommentedBy + "/Image/" + @comment.Student.Image,
+                                                                                            commentimage = "/Students/" + comment.CommentedBy + "/Image/" + comment.Student.Image,
                                                                                             commentdate = comment.CommentedDate,
                                                                                             commentid = comment.CommentId,
                                                                                             commentmessage = comment.Message,
@@ -178,17 +178,17 @@ namespace fyp
             {
                 try
                 {
-                    var Users = (from a in db.Students.ToList() join b in db.Group_Users.ToList()
+                    var members = (from a in db.Students.ToList() join b in db.Group_Users.ToList()
                                  on a.Id equals b.User_Id select new { members = a, grp = b })
                                  .Where(a => a.grp.Group_Id == id)
                                  .OrderBy(a=>a.members.Name).Select(a => new
                                     {
                                         members = a.members.Name,
-                                        imageprofile = "/Students/" + @a.members.Id + "/Image/" + @a.members.Image,
+                                        imageprofile = "/Students/" + a.members.Id + "/Image/" + a.members.Image,
                                         date = DateTime.Now,
-                            imagepath = "/Students/" + @a.members.Id + "/Image/",
+                            imagepath = "/Students/" + a.members.Id + "/Image/",
                         }).ToArray();
-                    Clients.Caller.loadGroupMembers(Users);
+                    Clients.Caller.loadGroupMembers(members);
 
                 }
                 catch (Exception e)
@@ -212,15 +212,15 @@ namespace fyp
                         message = post.Message,
                         postedby = post.PostedBy,
                         creator = post.Student.Name,
-                        imageprofile = "/Students/" + @post.PostedBy
-                                                 + "/Image/" + @post.Student.Image,
+                        imageprofile = "/Students/" + post.PostedBy
+                                                 + "/Image/" + post.Student.Image,
                         posteddate = post.PostedDate,
                         postid = post.PostId,
                         comments = post.PostComments.ToList().OrderBy(comment => comment.CommentedDate).Select(comment => new
                         {
                             commentby = comment.CommentedBy,
                             Commenter = comment.Student.Name,
-                            commentimage = "/Students/" + @comment.CommentedBy + "/Image/" + @comment.Student.Image,
+                            commentimage = "/Students/" + comment.CommentedBy + "/Image/" + comment.Student.Image,
                             commentdate = comment.CommentedDate,
                             commentid = comment.CommentId,
                             commentmessage = comment.Message,
@@ -246,7 +246,7 @@ namespace fyp
                 try
                 {
 
-                    var Group = entities.Groups.ToList().Where(grp => grp.User_Id == id)
+                    var groups = entities.Groups.ToList().Where(grp => grp.User_Id == id)
                                                         .OrderByDescending(grp => grp.Name).Take(5).Select(grp => new
                                                         {
                                                             Name = grp.Name,
@@ -254,9 +254,9 @@ namespace fyp
                                                             Desc = grp.Desc,
                                                             status = grp.Privacy,
                                                             User_Id = grp.User_Id,
-                                                            url = "/Home/Groups/?id=" + @grp.Id + "&&name=" + @grp.Name ?? ""
+                                                            url = "/Home/Groups/?id=" + grp.Id + "&&name=" + grp.Name
                                                         }).ToArray();
-                    Clients.Caller.loadGroups(Group);
+                    Clients.Caller.loadGroups(groups);
                 }
                 catch (Exception e)
                 {
@@ -279,15 +279,15 @@ namespace fyp
                         message = post.Message,
                         postedby = post.PostedBy,
                         creator = post.Student.Name,
-                        imageprofile = "/Students/" + @post.PostedBy
-                                                 + "/Image/" + @post.Student.Image,
+                        imageprofile = "/Students/" + post.PostedBy
+                                                 + "/Image/" + post.Student.Image,
                         posteddate = post.PostedDate,
                         postid = post.PostId,
                         comments = post.PostComments.ToList().OrderBy(comment => comment.CommentedDate).Select(comment => new
                         {
                             commentby = comment.CommentedBy,
                             Commenter = comment.Student.Name,
-                            commentimage = "/Students/" + @comment.CommentedBy + "/Image/" + @comment.Student.Image,
+                            commentimage = "/Students/" + comment.CommentedBy + "/Image/" + comment.Student.Image,
                             commentdate = comment.CommentedDate,
                             commentid = comment.CommentId,
                             commentmessage = comment.Message,
@@ -319,26 +319,25 @@ namespace fyp
                     message = post.Message,
                     postedby = post.PostedBy,
                     creator = sender.Name,
-                    imageprofile = "/Students/" + @post.PostedBy
-                                             + "/Image/" + @post.Student.Image,
+                    imageprofile = "/Students/" + post.PostedBy
+                                             + "/Image/" + post.Student.Image,
                     posteddate = post.PostedDate,
                     postid = post.PostId
                 };
-                N_type from = new N_type();
-                from.name = "Post";
-                from.description = sender.Name + "Updated the status";
-                db.N_type.Add(from);
+                N_type notificationType = new N_type();
+                notificationType.name = "Post";
+                notificationType.description = sender.Name + "Updated the status";
+                db.N_type.Add(notificationType);
                 db.SaveChanges();
-                Notification not_status = new Notification();
-                not_status.sender_id = post.PostedBy;
-                not_status.created_date = DateTime.Now;
-                var id = from;
-                not_status.n_type = id.Id;
-                not_status.url = "hi";
-                db.Notifications.Add(not_status);
+                Notification notification = new Notification();
+                notification.sender_id = post.PostedBy;
+                notification.created_date = DateTime.Now;
+                notification.n_type = notificationType.Id;
+                notification.url = "hi";
+                db.Notifications.Add(notification);
                 db.SaveChanges();
                 var notified = new {
-                    message=from.description
+                    message=notificationType.description
                 };
                 Clients.Caller.addPost(source);
                 Clients.Others.newPost(source);
@@ -364,8 +363,8 @@ namespace fyp
                     message = post.Message,
                     postedby = post.PostedBy,
                     creator = sender.Name,
-                    imageprofile = "/Students/" + @post.PostedBy
-                                             + "/Image/" + @post.Student.Image,
+                    imageprofile = "/Students/" + post.PostedBy
+                                             + "/Image/" + post.Student.Image,
                     posteddate = post.PostedDate,
                     postid = post.PostId
                 };
@@ -392,28 +391,27 @@ namespace fyp
                 {
                     commentby = postcomment.CommentedBy,
                     Commenter = sender.Name,
-                    commentimage = "/Students/" + @postcomment.CommentedBy + "/Image/" + @postcomment.Student.Image,
+                    commentimage = "/Students/" + postcomment.CommentedBy + "/Image/" + postcomment.Student.Image,
                     commentdate = postcomment.CommentedDate,
                     commentid = postcomment.CommentId,
                     commentmessage = postcomment.Message,
                     postidcomment = postcomment.PostId
                 };
-                N_type from = new N_type();
-                from.name = "Comment";
-                from.description = sender.Name + "  commented on post you are following";
-                db.N_type.Add(from);
+                N_type notificationType = new N_type();
+                notificationType.name = "Comment";
+                notificationType.description = sender.Name + "  commented on post you are following";
+                db.N_type.Add(notificationType);
                 db.SaveChanges();
-                Notification not_status = new Notification();
-                not_status.sender_id = postcomment.CommentedBy;
-                not_status.created_date = DateTime.Now;
-                var id = from;
-                not_status.n_type = id.Id;
-                not_status.url = "bye";
-                db.Notifications.Add(not_status);
+                Notification notification = new Notification();
+                notification.sender_id = postcomment.CommentedBy;
+                notification.created_date = DateTime.Now;
+                notification.n_type = notificationType.Id;
+                notification.url = "bye";
+                db.Notifications.Add(notification);
                 db.SaveChanges();
                 var  notified = new
                 {
-                    message = from.description
+                    message = notificationType.description
                 };
 
                 Clients.Others.newComment(source, postcomment.PostId);
