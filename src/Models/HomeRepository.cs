@@ -12,24 +12,13 @@ namespace fyp.Models
         private SSNEntities DB = new SSNEntities();
         public int Update_Status(string status)
         {
-            int a;
-            a = 1;
-            
-            return a;
+            return 1;
         }
 
         public Student Check_Login(Student obj)
         {
-            Student myobj = null;
-            try
-            {
-               myobj = DB.Students.Where(S => S.Login == obj.Login).ToList().SingleOrDefault(S => VerifyPassword(obj.Pass, S.Pass));
-            }
-            catch (Exception)
-            {
-                throw;
-            }
-            if (myobj == null)
+            Student student = DB.Students.Where(S => S.Login == obj.Login).ToList().SingleOrDefault(S => VerifyPassword(obj.Pass, S.Pass));
+            if (student == null)
             {
               
                 return null;
@@ -37,7 +26,7 @@ namespace fyp.Models
             else
             {
          
-               return myobj;
+               return student;
             }
         }
 

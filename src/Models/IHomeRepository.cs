@@ -4,7 +4,7 @@ namespace fyp.Models
 {
     public interface IHomeRepository
     {
-      int Update_Status(string b);
+      int Update_Status(string status);
       Student Check_Login(Student obj);
       
       }
