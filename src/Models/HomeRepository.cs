@@ -30,18 +30,20 @@ namespace fyp.Models
             }
         }
 
-        // Passwords are stored as base64 of a random 16-byte salt followed by its PBKDF2-SHA256 hash.
+        // Passwords are stored as base64 of a random salt followed by its PBKDF2-SHA256 hash.
+        const int SaltBytes = 16, HashBytes = 32, Iterations = 10000;
+
         public static string HashPassword(string password)
         {
-            using (var kdf = new Rfc2898DeriveBytes(password, 16, 10000, HashAlgorithmName.SHA256))
-                return Convert.ToBase64String(kdf.Salt.Concat(kdf.GetBytes(32)).ToArray());
+            using (var kdf = new Rfc2898DeriveBytes(password, SaltBytes, Iterations, HashAlgorithmName.SHA256))
+                return Convert.ToBase64String(kdf.Salt.Concat(kdf.GetBytes(HashBytes)).ToArray());
         }
 
         public static bool VerifyPassword(string password, string stored)
         {
             byte[] bytes = Convert.FromBase64String(stored);
-            using (var kdf = new Rfc2898DeriveBytes(password, bytes.Take(16).ToArray(), 10000, HashAlgorithmName.SHA256))
-                return kdf.GetBytes(32).SequenceEqual(bytes.Skip(16));
+            using (var kdf = new Rfc2898DeriveBytes(password, bytes.Take(SaltBytes).ToArray(), Iterations, HashAlgorithmName.SHA256))
+                return kdf.GetBytes(HashBytes).SequenceEqual(bytes.Skip(SaltBytes));
         }
     }
 }
